@@ -464,11 +464,11 @@ namespace NPlayerApi
                 else
                     cancelopening = true;
 
-                // lrft is always true, so the DoCancelAll branch runs when cancelopening is false,
-                // and the OpenFile branch runs when cancelopening is true.
+                // lrft is always true, so the OpenFile branch runs when cancelopening is false,
+                // and the DoCancelAll branch runs when cancelopening is true.
                 if (cancelopening != lrft)
                 {
-                    EventCall(TEventCall.DoCancelAll);
+                    EventCall(TEventCall.OpenFile);
                     cancelopening = false;
                 }
                 else
@@ -476,13 +476,12 @@ namespace NPlayerApi
                     if (sflagfound == false)
                     {
                         // A type that is not in the list is reported to the host as
-                        // InvalidFileType_58 through ErrorDetails, and OpenFile is still raised
-                        // afterwards.
+                        // InvalidFileType_58 through ErrorDetails before the open is cancelled.
                         SetProperty<long>(TProperty.LastError, (long)TError.InvalidFileType_58);
                         object[] procargs = new object[1]; procargs[0] = TEventCallback.ErrorDetails;
                         eventCallbackQueue.Queue(EventCallback, procargs);
                     }
-                    EventCall(TEventCall.OpenFile);
+                    EventCall(TEventCall.DoCancelAll);
                     cancelopening = false;
                 }
             }
@@ -636,8 +635,8 @@ namespace NPlayerApi
                 using (SL = new SingleLock(iCdDevice))
                 {
                     UpdateCdValues();
-                    int currtrack = (int)GetProperty<long>(TProperty.CdCurrentTrackPos);
-                    // CdTrackChanged is raised only when the stored CdCurrentTrackPos value
+                    int currtrack = (int)GetProperty<long>(TProperty.CdCurrentTrack);
+                    // CdTrackChanged is raised only when the stored CdCurrentTrack value
                     // differs from the previous one. CdInfoStateChanged is raised on every update.
                     if (iPreviousTrack != currtrack)
                     {
@@ -1349,7 +1348,7 @@ namespace NPlayerApi
                     // Every line that ends with the template placeholder is replaced as a whole by
                     // a single `<string>` element holding the escaped media path. Any text before
                     // the placeholder on that line is dropped.
-                    s = s.Replace("<", "&lt;"); s = s.Replace(">", "&gt;"); s = s.Replace("&", "&amp;");
+                    s = s.Replace("&", "&amp;"); s = s.Replace("<", "&lt;"); s = s.Replace(">", "&gt;");
                     s = s.Replace("'", "&apos;");
                     s = s.Replace("\"", "&quot;");
                     s2 = "<string>" + s + "</string>";
