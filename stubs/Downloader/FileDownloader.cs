@@ -9,13 +9,14 @@ namespace Downloader
 {
     public class FileDownloader
     {
+        private readonly string Url;
+
         public FileDownloader(string aUrl, string aDownloadingTo)
         {
             Url = aUrl;
             DownloadingTo = aDownloadingTo;
         }
 
-        public string Url { get; private set; }
         /// <summary>The file the URL is downloaded to.</summary>
         public string DownloadingTo { get; private set; }
 
