@@ -228,6 +228,7 @@ namespace NPlayerApi
                     }
                 }
             }
+            sr.Close(); stream.Close();
             // GC.KeepAlive(this) closes most methods in this class. It keeps the instance
             // reachable until the method returns, even when the only caller is a native, COM or
             // queue callback that holds no managed reference.
@@ -290,11 +291,12 @@ namespace NPlayerApi
             foreach (string d in lstRemovedDirs)
             {
                 // For example, with pid 4312 the pattern "*4312*.*" matches the Open4312.mfx file
-                // made by CreateTempMfx.
+                // made by CreateTempMfx. Names where the pid is only part of a longer number, such
+                // as "tmp43120.tmp", belong to others and are skipped.
                 fileEntries = Directory.GetFiles(d, string.Format("*{0}*.*", Convert.ToString(Process.GetCurrentProcess().Id)));
                 if (fileEntries != null)
                 {
-                    lstFiles.AddRange(fileEntries);
+                    lstFiles.AddRange(Array.FindAll(fileEntries, f => System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(f), string.Format("(?<![0-9]){0}(?![0-9])", Process.GetCurrentProcess().Id))));
                 }
             }
 
@@ -342,8 +344,7 @@ namespace NPlayerApi
             {
                 WriteLog("Reinit iDirectX & iTimeline started");
                 // While Resetting is set, AnnotationCall and AsyncEventCallback drop their work.
-                // If an exception is thrown below, the flag is never cleared again, so those calls
-                // stay silent from then on.
+                // The flag is cleared again at the end, also when an exception is thrown below.
                 this.Resetting = true;
                 long trest, fta1, rmode;
 
@@ -384,7 +385,7 @@ namespace NPlayerApi
                 this.SetProperty<long>(TProperty.ReplayTime, trest);
                 Resetting = false;
             }
-            catch (Exception e1) { e = e1; WriteLog("Reinit iDirectX & iTimeline exception (+ permanent hangup) " + e.ToString()); }
+            catch (Exception e1) { e = e1; Resetting = false; WriteLog("Reinit iDirectX & iTimeline exception " + e.ToString()); }
             GC.KeepAlive(this);
         }
         /// <summary>
@@ -1050,8 +1051,8 @@ namespace NPlayerApi
                     {
                         WriteLog("Timeline reseted due an error");
                         // A CriticalErrorReset rebuilds DirectX and the timeline before the event
-                        // is forwarded. ReInit clears Resetting on success, so the callback below
-                        // is still queued.
+                        // is forwarded. ReInit clears Resetting again, so the callback below is
+                        // still queued.
                         ReInit();
                     }
 
@@ -1324,40 +1325,49 @@ namespace NPlayerApi
             strResuPath = sPath + "\\" + "template.mfx";
             fsr = new System.IO.FileStream(strResuPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             sr = new System.IO.StreamReader(fsr); ;
-            //MAKE the temporary file and make it ready
-            //to record properly as well
-            temp = this.GetProperty<string>(TProperty.TempDir);
-            // The temp directory falls back in this order: the TempDir property, then %TEMP%, then
-            // %TMP%.
-            if (temp == null || temp.Equals("")) temp = System.Environment.GetEnvironmentVariable("TEMP");
-            if (temp == null || temp.Equals("")) temp = System.Environment.GetEnvironmentVariable("TMP");
-            temp = temp + "\\" + "Open";
-            // The name contains the process id, so EnsureCleanUp removes it when this instance is
-            // released. For example, pid 4312 gives "Open4312.mfx".
-            temp = temp + Convert.ToString(Process.GetCurrentProcess().Id) + ".mfx";
-            // A file left over from an earlier call is deleted first, so the copy never contains
-            // stale tail bytes from a longer previous file.
-            if (File.Exists(temp)) File.Delete(temp);
-            fsw = new System.IO.FileStream(temp, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write);
-            sw = new System.IO.StreamWriter(fsw);
-            while (sr.Peek() > -1)
+            // The streams are closed whatever happens below, so a failed copy leaves no file open.
+            try
             {
-                line = sr.ReadLine();
-                if (line.EndsWith("<string>file.ext</string>"))
+                //MAKE the temporary file and make it ready
+                //to record properly as well
+                temp = this.GetProperty<string>(TProperty.TempDir);
+                // The temp directory falls back in this order: the TempDir property, then %TEMP%, then
+                // %TMP%.
+                if (temp == null || temp.Equals("")) temp = System.Environment.GetEnvironmentVariable("TEMP");
+                if (temp == null || temp.Equals("")) temp = System.Environment.GetEnvironmentVariable("TMP");
+                temp = temp + "\\" + "Open";
+                // The name contains the process id, so EnsureCleanUp removes it when this instance is
+                // released. For example, pid 4312 gives "Open4312.mfx".
+                temp = temp + Convert.ToString(Process.GetCurrentProcess().Id) + ".mfx";
+                // A file left over from an earlier call is deleted first, so the copy never contains
+                // stale tail bytes from a longer previous file.
+                if (File.Exists(temp)) File.Delete(temp);
+                fsw = new System.IO.FileStream(temp, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write);
+                sw = new System.IO.StreamWriter(fsw);
+                while (sr.Peek() > -1)
                 {
-                    // Every line that ends with the template placeholder is replaced as a whole by
-                    // a single `<string>` element holding the escaped media path. Any text before
-                    // the placeholder on that line is dropped.
-                    s = s.Replace("&", "&amp;"); s = s.Replace("<", "&lt;"); s = s.Replace(">", "&gt;");
-                    s = s.Replace("'", "&apos;");
-                    s = s.Replace("\"", "&quot;");
-                    s2 = "<string>" + s + "</string>";
-                    sw.WriteLine(s2);
+                    line = sr.ReadLine();
+                    if (line.EndsWith("<string>file.ext</string>"))
+                    {
+                        // Every line that ends with the template placeholder is replaced as a whole by
+                        // a single `<string>` element holding the escaped media path. Any text before
+                        // the placeholder on that line is dropped.
+                        s = s.Replace("&", "&amp;"); s = s.Replace("<", "&lt;"); s = s.Replace(">", "&gt;");
+                        s = s.Replace("'", "&apos;");
+                        s = s.Replace("\"", "&quot;");
+                        s2 = "<string>" + s + "</string>";
+                        sw.WriteLine(s2);
+                    }
+                    else
+                        sw.WriteLine(line);
                 }
-                else
-                    sw.WriteLine(line);
             }
-            sw.Close(); fsw.Close(); sr.Close(); fsr.Close();
+            finally
+            {
+                if (sw != null) sw.Close();
+                if (fsw != null) fsw.Close();
+                sr.Close(); fsr.Close();
+            }
             //inform app about temp file
             this.SetProperty<string>(TProperty.LoadedMediaFile, temp);
             return temp;

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -89,16 +91,28 @@ namespace NPlayerApi.Tests
                 string wav = host.Wav("a.wav", 0.1);
                 server.Prefixes.Add(url);
                 server.Start();
-                server.BeginGetContext(r =>
+                AsyncCallback serve = null;
+                serve = r =>
                 {
                     HttpListenerContext context = server.EndGetContext(r);
-                    byte[] asx = Encoding.UTF8.GetBytes("<asx version=\"3.0\">\n<entry>\n<ref href=\"" + wav + "\">\n</entry>\n</asx>\n");
-                    context.Response.OutputStream.Write(asx, 0, asx.Length);
+                    bool asx = context.Request.Url.AbsolutePath.EndsWith(".asx");
+                    byte[] body = asx ? Encoding.UTF8.GetBytes("<asx version=\"3.0\">\n<entry>\n<ref href=\"" + wav + "\">\n</entry>\n</asx>\n") : File.ReadAllBytes(wav);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
-                }, null);
+                    if (asx) server.BeginGetContext(serve, null);
+                };
+                server.BeginGetContext(serve, null);
                 Assert.True(host.Open(url + "list.asx"));
                 Assert.Equal(wav, host.Api.GetProperty<string>(TProperty.LoadedMediaFile));
                 Assert.Equal(wav, host.Api.GetTimelineAnnotations().Single().iFilename);
+
+                // A download that is not a playlist is left closed, so nothing keeps it locked.
+                host.Api.SetProperty<string>(TProperty.LoadedMediaFile, url + "b.wav");
+                host.Api.EventCall(TEventCall.PrepareToOpenFile);
+                string download = Path.Combine(Path.GetTempPath(), "Download" + Process.GetCurrentProcess().Id + "_1.wav");
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(download) && new FileInfo(download).Length == new FileInfo(wav).Length, 5000));
+                Thread.Sleep(500);
+                using (File.Open(download, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             }
         }
 

@@ -75,6 +75,12 @@ namespace NPlayerApi.Tests
                 Assert.Equal(1, api.GetProperty<long>(TProperty.AutoCalibratePlayPause));
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => host.Infos.Count == 1, 5000));
                 Assert.Equal(42, host.Infos[0].iProgramLength);
+
+                // A reset that fails must not silence the events after it.
+                api.SetProperty<string>(TProperty.ReplayMode, "off");
+                api.AsyncEventCallback(TEventCallback.CriticalErrorReset);
+                api.AsyncEventCallback(TEventCallback.Error);
+                Assert.True(host.WaitFor(TEventCallback.Error, 2));
             }
         }
 
@@ -83,11 +89,14 @@ namespace NPlayerApi.Tests
         {
             string pidfile = Path.Combine(Path.GetTempPath(), "left" + Process.GetCurrentProcess().Id + ".tmp");
             File.WriteAllText(pidfile, "");
+            string otherfile = Path.Combine(Path.GetTempPath(), "left" + Process.GetCurrentProcess().Id + "7.tmp");
+            File.WriteAllText(otherfile, "");
             Host host = new Host();
             for (int i = 0; i < 50; i++) host.Api.AsyncEventCallback(TEventCallback.Error);
             host.Dispose();
             Assert.Equal(50, host.Count(TEventCallback.Error));
             Assert.False(File.Exists(pidfile));
+            Assert.True(File.Exists(otherfile));
             Assert.Throws<NullReferenceException>(() => host.Api.EventCall(TEventCall.OpenFile));
         }
     }
