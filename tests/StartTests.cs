@@ -74,7 +74,7 @@ namespace NPlayerApi.Tests
                 Assert.Equal(1500, api.GetProperty<long>(TProperty.ReplayTime));
                 Assert.Equal(1, api.GetProperty<long>(TProperty.AutoCalibratePlayPause));
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => host.Infos.Count == 1, 5000));
-                Assert.Equal(42, host.Infos[0].iProgramLength);
+                lock (host.Infos) Assert.Equal(42, host.Infos[0].iProgramLength);
 
                 // A reset that fails must not silence the events after it.
                 api.SetProperty<string>(TProperty.ReplayMode, "off");

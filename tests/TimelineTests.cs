@@ -53,7 +53,7 @@ namespace NPlayerApi.Tests
                 host.Api.EnablePauseBookmark(200, 900);
                 host.Api.DisablePauseBookmarks();
                 Assert.True(SpinWait.SpinUntil(() => host.Infos.Count == 2, 5000));
-                Assert.Equal(new long[] { 200, 900, 0, 0 }, new[] { host.Infos[0].iPauseStart, host.Infos[0].iPauseEnd, host.Infos[1].iPauseStart, host.Infos[1].iPauseEnd });
+                lock (host.Infos) Assert.Equal(new long[] { 200, 900, 0, 0 }, new[] { host.Infos[0].iPauseStart, host.Infos[0].iPauseEnd, host.Infos[1].iPauseStart, host.Infos[1].iPauseEnd });
             }
         }
 
