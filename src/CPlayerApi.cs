@@ -179,14 +179,13 @@ namespace NPlayerApi
         {
             string file = null; string lin = null;
             FileDownloader downloader = null;
-            int flg, ptr; FileStream stream = null; StreamReader sr = null;
+            int ptr; FileStream stream = null; StreamReader sr = null;
             downloader = (FileDownloader)sender;
             if (null == downloader) return;
             file = downloader.DownloadingTo;
             stream = new System.IO.FileStream(file, FileMode.Open, FileAccess.Read);
             sr = new System.IO.StreamReader(stream);
             if (null == file || stream == null || sr == null) { GC.KeepAlive(this); return; }
-            flg = 0;
             // Only playlist files with these exact lower-case extensions are scanned for a media
             // reference. Any other downloaded file is left as it is and nothing is opened.
             if (file.EndsWith(".asx") || file.EndsWith(".vax") || file.EndsWith(".wvx"))
@@ -218,7 +217,7 @@ namespace NPlayerApi
                                     // playlist.
                                     SetProperty(TProperty.LoadedMediaFile, (String)file);
                                     EventCall(TEventCall.PrepareToOpenFile);
-                                    flg = 1; sr.Close(); stream.Close();
+                                    sr.Close(); stream.Close();
                                     break;
                                 }
                             }
@@ -251,7 +250,7 @@ namespace NPlayerApi
         private void EnsureCleanUp()
         {
             string[] fileEntries; List<string> lstRemovedDirs;
-            string tempfolder = null, folder = null;
+            string tempfolder = null;
             List<string> lstFiles = new List<string>();
             tempfolder = System.IO.Path.GetTempPath();
             if (tempfolder == null) { GC.KeepAlive(this); return; }
@@ -267,7 +266,7 @@ namespace NPlayerApi
                 }
 
             }
-            catch (Exception e0) { }
+            catch (Exception) { }
 
             lstRemovedDirs = new List<string>();
 
@@ -281,7 +280,7 @@ namespace NPlayerApi
                     lstRemovedDirs.AddRange(dirEntries);
                 }
             }
-            catch (Exception e0) { }
+            catch (Exception) { }
 
             // The temp root is scanned for pid files as well, but it is taken off the list again
             // before directories are deleted, so the root itself is never removed.
@@ -315,7 +314,7 @@ namespace NPlayerApi
                         System.IO.File.Delete(s);
                     }
                 }
-                catch (Exception e1) { }
+                catch (Exception) { }
             }
 
             //Delete directories. Pid-based directories will be removed
@@ -330,7 +329,7 @@ namespace NPlayerApi
                     // exception is ignored, and the directory is kept.
                     Directory.Delete(s);
                 }
-                catch (Exception e2) { }
+                catch (Exception) { }
             }
             GC.KeepAlive(this);
         }
@@ -339,14 +338,14 @@ namespace NPlayerApi
         /// </summary>
         private void ReInit()
         {
-            Exception e = null; long trespos;
+            long speakCount;
             try
             {
                 WriteLog("Reinit iDirectX & iTimeline started");
                 // While Resetting is set, AnnotationCall and AsyncEventCallback drop their work.
                 // The flag is cleared again at the end, also when an exception is thrown below.
                 this.Resetting = true;
-                long trest, fta1, rmode;
+                long replayTime, autoCalibrate, replayMode;
 
                 // The old DirectX object is disposed before the new one is created. The new one
                 // must be given the GUI form again, because the form binding belongs to the
@@ -361,15 +360,15 @@ namespace NPlayerApi
                 // timeline is replaced. They are written back after InitializeTimeline, so the
                 // values in effect before the reset survive whatever the new timeline sets during
                 // initialization.
-                rmode = this.GetProperty<long>(TProperty.ReplayMode);
-                trest = this.GetProperty<long>(TProperty.ReplayTime);
-                fta1 = this.GetProperty<long>(TProperty.AutoCalibratePlayPause);
-                trespos = 0;
+                replayMode = this.GetProperty<long>(TProperty.ReplayMode);
+                replayTime = this.GetProperty<long>(TProperty.ReplayTime);
+                autoCalibrate = this.GetProperty<long>(TProperty.AutoCalibratePlayPause);
+                speakCount = 0;
                 if (iTimeline != null)
                 {
                     // The speak counter is carried over from the old timeline to the new one, so
                     // the count continues across a reset instead of starting again at zero.
-                    trespos = iTimeline.iSpeakCount;
+                    speakCount = iTimeline.iSpeakCount;
                     iTimeline.Dispose();
                     iTimeline = null;
                 }
@@ -377,15 +376,15 @@ namespace NPlayerApi
                 if (iTimeline != null)
                 {
                     iTimeline.InitializeTimeline();
-                    iTimeline.iSpeakCount = trespos;
+                    iTimeline.iSpeakCount = speakCount;
                 }
 
-                this.SetProperty<long>(TProperty.AutoCalibratePlayPause, fta1);
-                this.SetProperty<long>(TProperty.ReplayMode, rmode);
-                this.SetProperty<long>(TProperty.ReplayTime, trest);
+                this.SetProperty<long>(TProperty.AutoCalibratePlayPause, autoCalibrate);
+                this.SetProperty<long>(TProperty.ReplayMode, replayMode);
+                this.SetProperty<long>(TProperty.ReplayTime, replayTime);
                 Resetting = false;
             }
-            catch (Exception e1) { e = e1; Resetting = false; WriteLog("Reinit iDirectX & iTimeline exception " + e.ToString()); }
+            catch (Exception e) { Resetting = false; WriteLog("Reinit iDirectX & iTimeline exception " + e.ToString()); }
             GC.KeepAlive(this);
         }
         /// <summary>
@@ -591,8 +590,6 @@ namespace NPlayerApi
         private void OnOnCdRemoved(string aDrive)
         {
             string currcd, currdvd;
-            string gres = null;
-            currcd = null; currdvd = null;
             currcd = this.GetProperty<string>(TProperty.CurrentCdDrive);
             currdvd = this.GetProperty<string>(TProperty.CurrentDvdDrive);
 
@@ -628,12 +625,11 @@ namespace NPlayerApi
         /// </summary>
         private void OnOnCdInfoUpdated()
         {
-            Exception EE = null; SingleLock SL = null;
             try
             {
                 // The CD device is locked while it is being read, so that all the values published
                 // below come from one consistent state.
-                using (SL = new SingleLock(iCdDevice))
+                using (new SingleLock(iCdDevice))
                 {
                     UpdateCdValues();
                     int currtrack = (int)GetProperty<long>(TProperty.CdCurrentTrack);
@@ -652,10 +648,9 @@ namespace NPlayerApi
             }
             catch (Exception e)
             {
-                EE = e;
                 WriteLog("NPlayerApi OnTimer (CDPlayer) ");
-                WriteLog(EE.Message);
-                WriteLog(EE.StackTrace);
+                WriteLog(e.Message);
+                WriteLog(e.StackTrace);
             }
             GC.KeepAlive(this);
         }
@@ -671,23 +666,23 @@ namespace NPlayerApi
         /// </summary>
         private void UpdateCdValues()
         {
-            TError error = TError.NoError; int pos = 0; String strpos = null, strdur = null; string restrack = null;
+            int pos = 0; String strpos = null, strdur = null; string restrack = null;
             // The returned error codes are not checked, so each property receives whatever value
             // is in pos after its call. pos is reused from one call to the next and is set back to
             // 0 only before the duration-in-seconds call.
-            error = this.CdGetCurrentTrack(ref pos);
+            this.CdGetCurrentTrack(ref pos);
             this.SetProperty<long>(TProperty.CdCurrentTrack, pos);
-            error = this.CdGetTotalTracks(ref pos);
+            this.CdGetTotalTracks(ref pos);
             this.SetProperty<long>(TProperty.CdTotalTracks, pos);
-            error = this.CdGetTrackPosSec(ref pos);
+            this.CdGetTrackPosSec(ref pos);
             this.SetProperty<long>(TProperty.CdCurrentTrackPos, pos);
             strpos = null;
-            error = this.CdGetTrackPosition(ref strpos);
+            this.CdGetTrackPosition(ref strpos);
             this.SetProperty<string>(TProperty.CdPosition, strpos);
-            error = this.CdGetTrackDuration(ref strdur);
+            this.CdGetTrackDuration(ref strdur);
             this.SetProperty<string>(TProperty.CdDuration, strdur);
             pos = 0;
-            error = this.CdGetTrackDurSec(ref pos);
+            this.CdGetTrackDurSec(ref pos);
             this.SetProperty<long>(TProperty.CdDurationInSecond, pos);
             //setting restricted track information
             restrack = iCdDevice.TrackPosition + "/" + iCdDevice.TrackDuration;
@@ -974,7 +969,7 @@ namespace NPlayerApi
         /// <param name="aAnnotation">Reference to annotation instance.</param>
         public virtual void AnnotationCall(TAnnotationCallType aAnnotationCallType, IAnnotation aAnnotation, uint aPropertyContainer)
         {
-            Object[] procargs = null; Exception E = null;
+            Object[] procargs = null;
             if (null == aAnnotation) return;
 
             try
@@ -1014,10 +1009,9 @@ namespace NPlayerApi
             }
             catch (Exception e)
             {
-                E = e;
                 WriteLog("NPlayerApi AnnotationCall ");
-                WriteLog(E.Message);
-                WriteLog(E.StackTrace);
+                WriteLog(e.Message);
+                WriteLog(e.StackTrace);
             }
             GC.KeepAlive(this);
         }
@@ -1027,7 +1021,6 @@ namespace NPlayerApi
         /// <param name="aEventCallback">TEventCallback</param>
         public virtual void AsyncEventCallback(TEventCallback aEventCallback)
         {
-            Exception e = null;
             try
             {
                 if (Resetting == false)
@@ -1062,7 +1055,7 @@ namespace NPlayerApi
                     eventCallbackQueue.Queue(EventCallback, procargs);
                 }
             }
-            catch (Exception e1) { e = e1; WriteLog("NPlayerApi Eventcallback exception "); WriteLog(e.Message); WriteLog(e.StackTrace); }
+            catch (Exception e) { WriteLog("NPlayerApi Eventcallback exception "); WriteLog(e.Message); WriteLog(e.StackTrace); }
             GC.KeepAlive(this);
         }
         /// <summary>
