@@ -759,29 +759,24 @@ namespace NPlayerApi
 
             if (iDirectX != null)
             {
-                System.IDisposable e0 = iDirectX;
-                if (e0 != null) e0.Dispose();
+                iDirectX.Dispose();
             }
             if (iDim != null)
             {
-                System.IDisposable e1 = iDim;
-                if (e1 != null) e1.Dispose();
+                iDim.Dispose();
             }
             if (iXmlParser != null)
             {
-                System.IDisposable e2 = iXmlParser;
-                if (e2 != null) e2.Dispose();
+                iXmlParser.Dispose();
             }
             if (iTimeline != null)
             {
-                System.IDisposable e3 = iTimeline;
-                if (e3 != null) e3.Dispose();
+                iTimeline.Dispose();
             }
 
             if (iCdDevice != null)
             {
-                System.IDisposable e4 = iCdDevice;
-                if (e4 != null) e4.Dispose();
+                iCdDevice.Dispose();
             }
 
             // The empty using block only disposes the property container, if it implements
@@ -792,13 +787,11 @@ namespace NPlayerApi
 
             if (eventCallbackQueue != null)
             {
-                IDisposable Y = eventCallbackQueue;
-                if (Y != null) Y.Dispose();
+                eventCallbackQueue.Dispose();
             }
             if (eventQueue != null)
             {
-                IDisposable Z = eventQueue;
-                if (Z != null) Z.Dispose();
+                eventQueue.Dispose();
             }
 
             // After release both queues are null, so any later call that queues an event or
