@@ -215,7 +215,7 @@ namespace NPlayerApi
                                     // Setting LoadedMediaFile before raising PrepareToOpenFile
                                     // means the open sequence sees the referenced media, not the
                                     // playlist.
-                                    SetProperty(TProperty.LoadedMediaFile, (String)file);
+                                    SetProperty(TProperty.LoadedMediaFile, file);
                                     EventCall(TEventCall.PrepareToOpenFile);
                                     sr.Close(); stream.Close();
                                     break;
@@ -1199,9 +1199,8 @@ namespace NPlayerApi
                 __retval = null;
             else
             {
-                List<IAnnotation> il = iTimeline.GetAnnotations();
+                __retval = iTimeline.GetAnnotations();
                 GC.KeepAlive(this);
-                __retval = il;
             }
             return __retval;
 
@@ -1214,9 +1213,8 @@ namespace NPlayerApi
             IAnnotation __retval;
             if (iTimeline != null)
             {
-                IAnnotation an = iTimeline.GetIAnnotation((int)aIndex);
+                __retval = iTimeline.GetIAnnotation(aIndex);
                 GC.KeepAlive(this);
-                __retval = an;
             }
             else
             {
@@ -1240,8 +1238,7 @@ namespace NPlayerApi
             aip = iDirectX.GetAnnotation((int)aAnnotation.iId);
             pa = new CPlayerAnnotation(aAnnotation, (IAnnotationWithForms)aip);
             GC.KeepAlive(this);
-            IPlayerAnnotation __retval = pa;
-            return __retval;
+            return pa;
         }
 
         /// <summary>
@@ -1258,7 +1255,6 @@ namespace NPlayerApi
         /// </summary>
         public TGraphData GetProgramWaveform()
         {
-            TGraphData __retval;
             TGraphData gd = new TGraphData()
             {
                 iData = null,
@@ -1269,8 +1265,7 @@ namespace NPlayerApi
             if (iTimeline != null)
                 iTimeline.GetProgramWaveform(ref gd);
             GC.KeepAlive(this);
-            __retval = gd;
-            return __retval;
+            return gd;
         }
         /// <summary>
         /// Provides access to GetStudentWaveform
@@ -1278,13 +1273,11 @@ namespace NPlayerApi
         /// </summary>
         public TGraphData GetStudentWaveform()
         {
-            TGraphData __retval;
             TGraphData gd = new TGraphData() { iData = null, iPeriod = 0, iStartPos = 0 };
             if (iTimeline != null)
                 iTimeline.GetStudentWaveform(ref gd);
             GC.KeepAlive(this);
-            __retval = gd;
-            return __retval;
+            return gd;
         }
         /// <summary>
         /// Creates temp .MFX recordings to avoid asynchronous file saving 
@@ -1310,7 +1303,7 @@ namespace NPlayerApi
             sPath = MyExePath + "\\" + "Temp";
             strResuPath = sPath + "\\" + "template.mfx";
             fsr = new System.IO.FileStream(strResuPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            sr = new System.IO.StreamReader(fsr); ;
+            sr = new System.IO.StreamReader(fsr);
             // The streams are closed whatever happens below, so a failed copy leaves no file open.
             try
             {
