@@ -421,8 +421,7 @@ namespace NPlayerApi
                 if (iTimeline != null)
                 {
                     SetProperty<long>(TProperty.LastError, (long)aError);
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.ErrorDetails;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.ErrorDetails });
                 }
             }
             if (aEventCall == TEventCall.PrepareToOpenFile)
@@ -478,8 +477,7 @@ namespace NPlayerApi
                         // A type that is not in the list is reported to the host as
                         // InvalidFileType_58 through ErrorDetails before the open is cancelled.
                         SetProperty<long>(TProperty.LastError, (long)TError.InvalidFileType_58);
-                        object[] procargs = new object[1]; procargs[0] = TEventCallback.ErrorDetails;
-                        eventCallbackQueue.Queue(EventCallback, procargs);
+                        eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.ErrorDetails });
                     }
                     EventCall(TEventCall.DoCancelAll);
                     cancelopening = false;
@@ -503,8 +501,7 @@ namespace NPlayerApi
                 if (iTimeline != null)
                 {
                     SetProperty<long>(TProperty.LastError, (long)aError);
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.ErrorDetails;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.ErrorDetails });
                     // On any Dim error the timeline feature state is cleared after the host has
                     // been told about the error.
                     iTimeline.DoFeatureClear();
@@ -569,8 +566,7 @@ namespace NPlayerApi
                     // The CD properties are reset to zero and empty strings before CdInserted is
                     // queued, so the host never reads values left from the previous disc.
                     ResetCdValues();
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.CdInserted;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.CdInserted });
                     iCdDevice.ChangeDrive(drive_ind);
                 }
 
@@ -578,8 +574,7 @@ namespace NPlayerApi
                 if (Module1.CheckDvdMediaOnDrive(aDrive))
                 {
                     SetProperty<string>(TProperty.CurrentDvdDrive, aDrive.ToUpperInvariant());
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.DvdInserted;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.DvdInserted });
                 }
             }
             GC.KeepAlive(this);
@@ -598,10 +593,8 @@ namespace NPlayerApi
                 if (iCdDevice != null && currcd.ToUpperInvariant().Equals(aDrive.ToUpperInvariant()))
                 {
                     this.SetProperty<String>(TProperty.CurrentCdDrive, null);
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.CdRemoved;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
-                    object[] procargs1 = new object[1]; procargs1[0] = TEventCallback.CdDriveChanged;
-                    eventCallbackQueue.Queue(EventCallback, procargs1);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.CdRemoved });
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.CdDriveChanged });
                     // Passing -1 detaches the CD device from any drive once the current CD drive
                     // is gone. The host gets CdRemoved and then CdDriveChanged, in that order.
                     iCdDevice.ChangeDrive(-1);
@@ -613,8 +606,7 @@ namespace NPlayerApi
                 if (iDirectX != null)
                 {
                     this.SetProperty<String>(TProperty.CurrentDvdDrive, null);
-                    object[] procargs = new object[1]; procargs[0] = TEventCallback.DvdRemoved;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.DvdRemoved });
                     iDirectX.CloseDvd();
                 }
             }
@@ -637,13 +629,11 @@ namespace NPlayerApi
                     // differs from the previous one. CdInfoStateChanged is raised on every update.
                     if (iPreviousTrack != currtrack)
                     {
-                        Object[] procargs = new Object[1]; procargs[0] = TEventCallback.CdTrackChanged;
-                        eventCallbackQueue.Queue(EventCallback, procargs);
+                        eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.CdTrackChanged });
                         iPreviousTrack = currtrack;
                     }
                     //fire event using asynchronous delegate
-                    object[] procargs1 = new object[1]; procargs1[0] = TEventCallback.CdInfoStateChanged;
-                    eventCallbackQueue.Queue(EventCallback, procargs1);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { TEventCallback.CdInfoStateChanged });
                 }
             }
             catch (Exception e)
@@ -937,12 +927,10 @@ namespace NPlayerApi
         public virtual void AsyncAnnotationCall(TAnnotationCallType aAnnotationCallType, IAnnotation aAnnotation, uint aPropertyContainer)
         {
             if (null == aAnnotation) return;
-            Object[] procargs = new Object[3];
-            procargs[0] = aAnnotationCallType; procargs[1] = aAnnotation; procargs[2] = aPropertyContainer;
             // The annotation is queued to the event queue, so AnnotationCall runs later on that
             // queue's thread and not on the caller's thread. A null annotation is dropped before
             // anything is queued.
-            eventQueue.Queue(AnnotationCallHandler, procargs);
+            eventQueue.Queue(AnnotationCallHandler, new object[] { aAnnotationCallType, aAnnotation, aPropertyContainer });
             GC.KeepAlive(this);
         }
         /// <summary>
@@ -962,7 +950,6 @@ namespace NPlayerApi
         /// <param name="aAnnotation">Reference to annotation instance.</param>
         public virtual void AnnotationCall(TAnnotationCallType aAnnotationCallType, IAnnotation aAnnotation, uint aPropertyContainer)
         {
-            Object[] procargs = null;
             if (null == aAnnotation) return;
 
             try
@@ -996,9 +983,7 @@ namespace NPlayerApi
                     WriteLog("NPlayerApi AnnotationCallBack: ");
                     WriteLog(aAnnotationCallType.ToString());
                     IPlayerAnnotation pa = this.GetPlayerAnnotation(aAnnotation);
-                    procargs = new Object[2];
-                    procargs[0] = aAnnotationCallType; procargs[1] = pa;
-                    eventCallbackQueue.Queue(AnnotationCallback, procargs);
+                    eventCallbackQueue.Queue(AnnotationCallback, new object[] { aAnnotationCallType, pa });
             }
             catch (Exception e)
             {
@@ -1019,7 +1004,6 @@ namespace NPlayerApi
                 if (Resetting == false)
                 {
                     WriteLog("<-" + aEventCallback);
-                    Object[] procargs = null;
                     // Memory usage is logged with every outgoing event. Passing false to
                     // GetTotalMemory means no collection is forced to get the number.
                     long totmem = GC.GetTotalMemory(false);
@@ -1044,8 +1028,7 @@ namespace NPlayerApi
 
                     WriteLog("NPlayerApi EventCallBack: ");
                     WriteLog(aEventCallback.ToString());
-                    procargs = new Object[1]; procargs[0] = aEventCallback;
-                    eventCallbackQueue.Queue(EventCallback, procargs);
+                    eventCallbackQueue.Queue(EventCallback, new object[] { aEventCallback });
                 }
             }
             catch (Exception e) { WriteLog("NPlayerApi Eventcallback exception "); WriteLog(e.Message); WriteLog(e.StackTrace); }
@@ -1059,10 +1042,9 @@ namespace NPlayerApi
         {
             if (null != EventTimelineInfo)
             {
-                Object[] procargs = new Object[1]; procargs[0] = aInfo;
                 // Timeline info goes through the event queue, not the callback queue, and only
                 // when a handler is attached.
-                eventQueue.Queue(EventTimelineInfo, procargs);
+                eventQueue.Queue(EventTimelineInfo, new object[] { aInfo });
             }
             GC.KeepAlive(this);
         }
