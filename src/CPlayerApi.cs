@@ -411,7 +411,7 @@ namespace NPlayerApi
         /// </summary>
         public virtual void XmlParserReady(TError aError, TEventCall aEventCall)
         {
-            bool lrft = true; bool sflagfound = false;
+            bool sflagfound = false;
             int cnt; String temp = null; String[] tokens; char[] splitter;
             if (TError.NoError != aError)
             {
@@ -463,9 +463,7 @@ namespace NPlayerApi
                 else
                     cancelopening = true;
 
-                // lrft is always true, so the OpenFile branch runs when cancelopening is false,
-                // and the DoCancelAll branch runs when cancelopening is true.
-                if (cancelopening != lrft)
+                if (!cancelopening)
                 {
                     EventCall(TEventCall.OpenFile);
                     cancelopening = false;
@@ -485,7 +483,7 @@ namespace NPlayerApi
             }
             // After a successful save made while cancelsaving is set, the file is opened again and
             // the flag is cleared, so the reopen happens only once per save.
-            if (aEventCall == TEventCall.SaveAsWindowsMedia && aError == TError.NoError && cancelsaving == lrft)
+            if (aEventCall == TEventCall.SaveAsWindowsMedia && aError == TError.NoError && cancelsaving)
             {
                 EventCall(TEventCall.OpenFile);
                 cancelsaving = false;
