@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Reflection;
@@ -1380,24 +1379,19 @@ namespace NPlayerApi
 
         private bool Resetting
         {
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                int param_0 = value ? 1 : 0;
                 // The flag is an int changed with Interlocked, because it is written and read from
                 // the queue threads, the CD callbacks and the caller's thread.
-                Interlocked.Exchange(ref this.resetting, param_0);
+                Interlocked.Exchange(ref this.resetting, value ? 1 : 0);
                 GC.KeepAlive(this);
             }
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool __retval;
                 // CompareExchange with 0 and 0 never changes the value. It is used only as an
                 // atomic read with a memory barrier.
-                int e0 = Interlocked.CompareExchange(ref this.resetting, 0, 0);
+                bool __retval = Interlocked.CompareExchange(ref this.resetting, 0, 0) != 0;
                 GC.KeepAlive(this);
-                __retval = e0 != 0;
                 return __retval;
             }
         }
@@ -1405,7 +1399,7 @@ namespace NPlayerApi
         /// <summary>
         /// Helper destructor function to ensure proper release
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             // Managed components are released only on an explicit Dispose, because this class has
             // no finalizer path that calls this method with false.
